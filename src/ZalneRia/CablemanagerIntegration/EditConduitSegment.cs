@@ -67,10 +67,10 @@ namespace ZalneRia.CablemanagerIntegration
                     List<double> diameters = new List<double>();
                     foreach (Conduit conduit in conduits)
                     {
-                        string segregationCode = CablemanagerParameters.GetSegregationCode(conduit, 1);
-                        double segmentWidth = CablemanagerParameters.GetSegmentWidth(conduit, 1);
-                        double segmentFillFactor = CablemanagerParameters.GetSegmentFillFactor(conduit, 1);
-                        string installationMethod = CablemanagerParameters.GetSegmentInstallationMethod(conduit, 1);
+                        string conduitCode = CablemanagerParameters.GetSegregationCode(conduit, 1);
+                        double conduitWidth = CablemanagerParameters.GetSegmentWidth(conduit, 1);
+                        double conduitFillFactor = CablemanagerParameters.GetSegmentFillFactor(conduit, 1);
+                        string conduitMethod = CablemanagerParameters.GetSegmentInstallationMethod(conduit, 1);
                         // Conduit diameter
                         double diameter = CablemanagerUtils.ConvertValueToMM(conduit.Diameter, 0);
 
@@ -78,16 +78,16 @@ namespace ZalneRia.CablemanagerIntegration
                         // conduits agree: one entry shows that value, more than one shows
                         // "<varies>". Doubles are compared exactly, so 40.0 and 40.0000001 count
                         // as two values.
-                        if (!segregationCodes.Contains(segregationCode))
-                            segregationCodes.Add(segregationCode);
+                        if (!segregationCodes.Contains(conduitCode))
+                            segregationCodes.Add(conduitCode);
                         // Width is collected for display only. The segment row makes that cell
                         // read-only and it is never written back.
-                        if (!segmentWidths.Contains(segmentWidth))
-                            segmentWidths.Add(segmentWidth);
-                        if (!segmentFillFactors.Contains(segmentFillFactor))
-                            segmentFillFactors.Add(segmentFillFactor);
-                        if (!installationMethods.Contains(installationMethod))
-                            installationMethods.Add(installationMethod);
+                        if (!segmentWidths.Contains(conduitWidth))
+                            segmentWidths.Add(conduitWidth);
+                        if (!segmentFillFactors.Contains(conduitFillFactor))
+                            segmentFillFactors.Add(conduitFillFactor);
+                        if (!installationMethods.Contains(conduitMethod))
+                            installationMethods.Add(conduitMethod);
                         if (!diameters.Contains(diameter))
                             diameters.Add(diameter);
                     }
