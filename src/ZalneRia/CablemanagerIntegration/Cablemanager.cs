@@ -257,7 +257,7 @@ namespace ZalneRia.CablemanagerIntegration
         }
 
         /// <summary>
-        /// Index selects the connector, 1 for one end and 2 for the other. Returns null for an
+        /// Index selects the connector, 0 for one end and 1 for the other. Returns null for an
         /// element that is neither a cable tray nor a conduit, or for an index with no connector.
         /// </summary>
         internal static Node GetOrCreateNode(Element element, int index) // Used for cable trays and conduits
@@ -275,7 +275,7 @@ namespace ZalneRia.CablemanagerIntegration
                 connectorManager = conduit.ConnectorManager;
             }
 
-            // Connectors are one-based. If they are zero, the end is closed.
+            // Connectors 0 and 1 are the two ends, as TagNodes takes them.
             if (connectorManager != null)
             {
                 var connector = connectorManager.Lookup(index);

@@ -230,7 +230,7 @@ namespace ZalneRia.CablemanagerIntegration
             return Result.Succeeded;
         }
 
-        private object GetSegmentInstallationMethod(
+        internal static object GetSegmentInstallationMethod(
                 DataGridViewRow dataGridViewRow,
                 List<string> installationMethods)
         {
@@ -259,7 +259,7 @@ namespace ZalneRia.CablemanagerIntegration
         /// and "&lt;varies&gt;" when they differ. Because the column type is double, the
         /// "&lt;varies&gt;" string is stored as-is rather than parsed.
         /// </summary>
-        private object GetSegmentFillFactor(List<double> segmentFillFactors)
+        internal static object GetSegmentFillFactor(List<double> segmentFillFactors)
         {
             if (segmentFillFactors.Count == 0)
             {
@@ -284,7 +284,7 @@ namespace ZalneRia.CablemanagerIntegration
         /// Same rule as the fill factor: two conduits at 20 and 25 mm give "&lt;varies&gt;", and
         /// all conduits at 20 mm give 20.
         /// </summary>
-        private object GetSegmentWidth(List<double> segmentWidths)
+        internal static object GetSegmentWidth(List<double> segmentWidths)
         {
             if (segmentWidths.Count == 0)
             {
@@ -303,7 +303,7 @@ namespace ZalneRia.CablemanagerIntegration
             }
         }
 
-        private object GetSegregationCode(List<string> segregationCodes)
+        internal static object GetSegregationCode(List<string> segregationCodes)
         {
             if (segregationCodes.Count == 0)
             {
