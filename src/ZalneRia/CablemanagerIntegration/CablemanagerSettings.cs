@@ -54,7 +54,7 @@ namespace ZalneRia.CablemanagerIntegration
         /// </summary>
         internal static string GetProjectPath()
         {
-            string path = s_document.ProjectInformation?.get_Parameter(CablemanagerParameters.GetGuid(CablemanagerParameter.ProjectPath))?.AsString();
+            string path = s_document.ProjectInformation.get_Parameter(CablemanagerParameters.GetGuid(CablemanagerParameter.ProjectPath))?.AsString();
             return string.IsNullOrEmpty(path) ? Path.GetDirectoryName(s_document.PathName) : path;
         }
 
@@ -64,7 +64,7 @@ namespace ZalneRia.CablemanagerIntegration
         /// </summary>
         internal static void SetProjectPath(string path)
         {
-            Parameter parameter = s_document.ProjectInformation?.get_Parameter(CablemanagerParameters.GetGuid(CablemanagerParameter.ProjectPath));
+            Parameter parameter = s_document.ProjectInformation.get_Parameter(CablemanagerParameters.GetGuid(CablemanagerParameter.ProjectPath));
             if (parameter == null)
                 return;
 
