@@ -152,9 +152,9 @@ namespace Autodesk.Revit.DB
         public static XYZ operator /(XYZ a, double d) => new(a.X / d, a.Y / d, a.Z / d);
 
         public XYZ Subtract(XYZ other) => this - other;
-        public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
-        public XYZ CrossProduct(XYZ o) => new(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-        public double GetLength() => Math.Sqrt(DotProduct(this));
+        private double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
+        private XYZ CrossProduct(XYZ o) => new(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
+        private double GetLength() => Math.Sqrt(DotProduct(this));
         public XYZ Normalize() => this / GetLength();
         public double DistanceTo(XYZ other) => (this - other).GetLength();
         public bool IsAlmostEqualTo(XYZ other) => DistanceTo(other) < 1e-9;
@@ -239,7 +239,6 @@ namespace Autodesk.Revit.DB
 
         internal Parameter(Element element, XElement xml) { m_element = element; m_xml = xml; }
 
-        public bool HasValue => m_xml.Attribute("value") != null;
         public string AsString() => (string)m_xml.Attribute("value");
         public string AsValueString() => (string)m_xml.Attribute("value");
         public int AsInteger() => (int?)m_xml.Attribute("value") ?? 0;
@@ -422,7 +421,6 @@ namespace Autodesk.Revit.DB
 
         public XYZ End
         {
-            get => XYZ.Parse((string)m_xml.Attribute("end"));
             set
             {
                 m_note.Document.CheckModifiable();
