@@ -14,9 +14,13 @@ namespace Cablemanager_R2024
         public Result OnStartup(UIControlledApplication uIControlledApplication)
         {
             string tabName = "TORTANO";
-            // CreateRibbonTab throws if a tab with this name already exists, so a second add-in
-            // creating the same tab stops startup here.
-            uIControlledApplication.CreateRibbonTab(tabName);
+            // CreateRibbonTab throws if a tab with this name already exists, as when another
+            // add-in made it; the panel then goes on that tab.
+            try
+            {
+                uIControlledApplication.CreateRibbonTab(tabName);
+            }
+            catch (Autodesk.Revit.Exceptions.ArgumentException) { }
 
             string panelName = "Cablemanager";
             RibbonPanel panel = uIControlledApplication.CreateRibbonPanel(tabName, panelName);
@@ -63,7 +67,7 @@ namespace Cablemanager_R2024
 
             PushButtonData btnDataImportCablemanager = new PushButtonData("ImportFromCablemanager", "Import from\nCablemanager", path, "ZalneRia.CablemanagerIntegration.ImportFromCablemanager")
             {
-                Image = (ImageSource)GetEmbeddedImage($"{resourceName}.ImportFromCablemanager.png"),
+                Image = (ImageSource)GetEmbeddedImage($"{resourceName}.ImportFromCablemanager_16x16.png"),
                 LargeImage = (ImageSource)GetEmbeddedImage($"{resourceName}.ImportFromCablemanager.png"),
                 ToolTip = "Import data from Cablemanager to Revit"
             };

@@ -27,6 +27,11 @@ namespace Autodesk.Revit.Exceptions
     {
         public OperationCanceledException(string message) : base(message) { }
     }
+
+    /// <summary>Thrown when an argument is not accepted, such as a ribbon tab name already in use.</summary>
+    public class ArgumentException : Exception
+    {
+    }
 }
 
 namespace Autodesk.Revit.ApplicationServices

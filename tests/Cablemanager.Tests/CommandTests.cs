@@ -118,6 +118,8 @@ namespace ZalneRia.CablemanagerIntegration.Tests
 
             Assert.Equal(Result.Succeeded, result);
             Assert.Equal(new[] { "CT_10-0" }, new FilteredElementCollector(document).OfClass(typeof(TextNote)).Cast<TextNote>().Select(n => n.Text));
+            TextNoteType type = new FilteredElementCollector(document).OfClass(typeof(TextNoteType)).Cast<TextNoteType>().Single(t => t.Name == "Cablemanager");
+            Assert.Equal(1, type.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).AsDouble());
         }
 
         [Fact]
@@ -129,6 +131,11 @@ namespace ZalneRia.CablemanagerIntegration.Tests
 
             TextNote note = new FilteredElementCollector(document).OfClass(typeof(TextNote)).Cast<TextNote>().Single();
             Assert.Equal("?_CD_21-0\n?_CD_21-1", note.Text);
+
+            // A tray without a system name is still named, by its id and end.
+            document = Host.Open(xml => xml.Descendants("Parameter").First(p => (string)p.Attribute("name") == "RBS_SYSTEM_NAME_PARAM").Remove());
+            Host.Run(new TagNodes(), document, "2\n10 2 0 10\n2 -1 10\n\n");
+            Assert.Equal("_10-0", new FilteredElementCollector(document).OfClass(typeof(TextNote)).Cast<TextNote>().Single().Text);
         }
 
         [Fact]

@@ -64,6 +64,11 @@ namespace ZalneRia.CablemanagerIntegration.Tests
             Assert.Same(nodes[2], cableways[0].ToNode);
             Assert.Same(nodes[2], cableways[1].FromNode);
             Assert.Equal(new[] { 10.5 * 0.3048, 0, 10 * 0.3048 }, new[] { nodes[2].X, nodes[2].Y, nodes[2].Z });
+
+            // A fitting whose origin is at one of its connectors keeps the node found there.
+            nodes = Export(Host.Open(xml => Element(xml, 12).SetAttributeValue("point", "10 0 10")), 10, 11, 12);
+            Assert.Equal(new[] { "CT_10-0", "CT_10-1", "CT_11-1" }, nodes.Select(n => n.Name));
+            Assert.All(Cablemanager.GetCableways(), c => Assert.Contains(c.FromNode, nodes));
         }
 
         [Fact]

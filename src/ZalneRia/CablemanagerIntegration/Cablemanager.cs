@@ -117,11 +117,11 @@ namespace ZalneRia.CablemanagerIntegration
                     s_nodes.Add(node);
                 }
 
-                // If a connector lies on the fitting's own node point, that node is found here,
-                // removed, and then set back on the cableway. It is not added to the list again.
+                // A connector on the fitting's own node point is passed over: the cableways there
+                // already share that node, and removing it would drop it from the list.
                 foreach (Connector connector in connectorSet)
                 {
-                    if (NodeExists(connector.Origin, out Node endNode))
+                    if (NodeExists(connector.Origin, out Node endNode) && endNode != node)
                     {
                         foreach (var cableway in s_cableways)
                         {

@@ -53,7 +53,7 @@ namespace ZalneRia.CablemanagerIntegration
                 return Result.Failed;
             }
 
-            EditSegmentsForm editSegmentsForm = new EditSegmentsForm();
+            using EditSegmentsForm editSegmentsForm = new EditSegmentsForm();
             DataGridView dataGridView = editSegmentsForm.SegmentsDataGridView;
 
             // The columns stand in the order of EditConduitSegment, whose helpers read the

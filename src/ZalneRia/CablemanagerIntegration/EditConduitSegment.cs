@@ -92,7 +92,7 @@ namespace ZalneRia.CablemanagerIntegration
                             diameters.Add(diameter);
                     }
 
-                    EditSegmentsForm editSegmentsForm = new EditSegmentsForm();
+                    using EditSegmentsForm editSegmentsForm = new EditSegmentsForm();
                     DataGridView dataGridView = editSegmentsForm.SegmentsDataGridView;
 
                     // Headings

@@ -32,7 +32,7 @@ namespace ZalneRia.CablemanagerIntegration
             CablemanagerSettings.Initialize(document);
 
             // Show dialog
-            var form = new ExportToCablemanagerForm();
+            using var form = new ExportToCablemanagerForm();
             DialogResult dialogResult = form.ShowDialog();
             if (dialogResult == DialogResult.OK)
             {

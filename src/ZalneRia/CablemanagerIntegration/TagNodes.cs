@@ -145,7 +145,7 @@ namespace ZalneRia.CablemanagerIntegration
                 newType.get_Parameter(BuiltInParameter.LINE_PEN_NAME).Set(0);
                 newType.get_Parameter(BuiltInParameter.TEXT_FONT).Set("Arial");
                 newType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(CablemanagerUtils.ConvertMMToInternalUnits(2));
-                newType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(CablemanagerUtils.ConvertMMToInternalUnits(10));
+                newType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE).Set(1.0);
                 newType.get_Parameter(BuiltInParameter.TEXT_BOLD).Set(0);
                 newType.get_Parameter(BuiltInParameter.TEXT_ITALIC).Set(0);
                 newType.get_Parameter(BuiltInParameter.TEXT_UNDERLINE).Set(0);
@@ -213,7 +213,7 @@ namespace ZalneRia.CablemanagerIntegration
 
             if (element is CableTray || element is Conduit)
             {
-                var systemName = element.get_Parameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM).AsValueString().ToUpper() ?? "";
+                var systemName = element.get_Parameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM)?.AsValueString()?.ToUpper() ?? "";
 
                 // A vertical run is seen end-on in plan, so both connector ids are listed, one on
                 // each line.
@@ -248,7 +248,7 @@ namespace ZalneRia.CablemanagerIntegration
             }
             else if (element is FamilyInstance)
             {
-                var familyName = element.get_Parameter(BuiltInParameter.SYMBOL_NAME_PARAM).AsValueString().ToUpper() ?? "";
+                var familyName = element.get_Parameter(BuiltInParameter.SYMBOL_NAME_PARAM)?.AsValueString()?.ToUpper() ?? "";
 
                 if (useBuilding)
                 {
