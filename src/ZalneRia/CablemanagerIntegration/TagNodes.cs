@@ -163,31 +163,31 @@ namespace ZalneRia.CablemanagerIntegration
         /// </summary>
         private HorizontalTextAlignment GetHorizontalAlignment(double rotationAngle)
         {
-            int a = 260;
-            int b = 280;
-            int c = 80;
-            int d = 100;
+            int downFrom = 260;
+            int downTo = 280;
+            int upFrom = 80;
+            int upTo = 100;
 
             // Angle is between 260 and 280 degrees
-            if (rotationAngle > a && rotationAngle < b)
+            if (rotationAngle > downFrom && rotationAngle < downTo)
             {
                 return HorizontalTextAlignment.Right;
             }
 
             // Angle is between 80 and 100 degrees
-            if (rotationAngle > c && rotationAngle < d)
+            if (rotationAngle > upFrom && rotationAngle < upTo)
             {
                 return HorizontalTextAlignment.Right;
             }
 
             // Angle is between 100 and 260 degrees
-            if (rotationAngle > d && rotationAngle < a)
+            if (rotationAngle > upTo && rotationAngle < downFrom)
             {
                 return HorizontalTextAlignment.Center;
             }
 
             // Angle is between 280 and 80 degrees
-            if (rotationAngle > b)
+            if (rotationAngle > downTo)
             {
                 return HorizontalTextAlignment.Left;
             }
@@ -400,13 +400,13 @@ namespace ZalneRia.CablemanagerIntegration
                 long categoryId = element.Category?.Id.Value ?? 0;
 
                 // Check if the element is a cable tray fitting
-                if (categoryId == -2008126)
+                if (categoryId == (long)BuiltInCategory.OST_CableTrayFitting)
                 {
                     return true;
                 }
 
                 // Check if the element is a conduit fitting
-                if (categoryId == -2008128)
+                if (categoryId == (long)BuiltInCategory.OST_ConduitFitting)
                 {
                     return true;
                 }
