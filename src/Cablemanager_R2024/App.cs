@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Autodesk.Revit.UI;
 
@@ -11,19 +10,19 @@ namespace Cablemanager_R2024
     /// </summary>
     internal class App : IExternalApplication
     {
-        public Result OnStartup(UIControlledApplication uIControlledApplication)
+        public Result OnStartup(UIControlledApplication application)
         {
             string tabName = "TORTANO";
             // CreateRibbonTab throws if a tab with this name already exists, as when another
             // add-in made it; the panel then goes on that tab.
             try
             {
-                uIControlledApplication.CreateRibbonTab(tabName);
+                application.CreateRibbonTab(tabName);
             }
             catch (Autodesk.Revit.Exceptions.ArgumentException) { }
 
             string panelName = "Cablemanager";
-            RibbonPanel panel = uIControlledApplication.CreateRibbonPanel(tabName, panelName);
+            RibbonPanel panel = application.CreateRibbonPanel(tabName, panelName);
 
             // Each push button names this assembly file plus a full class name, so those class
             // names must match the command classes exactly or the buttons fail when clicked.
@@ -34,48 +33,48 @@ namespace Cablemanager_R2024
             // own.
             PulldownButtonData btnDataPulldown = new PulldownButtonData("EditSegments", "Edit\nSegments")
             {
-                Image = (ImageSource)GetEmbeddedImage($"{resourceName}.EditSegments_16x16.png"),
-                LargeImage = (ImageSource)GetEmbeddedImage($"{resourceName}.EditSegments.png"),
+                Image = GetEmbeddedImage($"{resourceName}.EditSegments_16x16.png"),
+                LargeImage = GetEmbeddedImage($"{resourceName}.EditSegments.png"),
                 ToolTip = "Edit segments on cable trays or conduits"
             };
 
             PushButtonData btnDataEditCableTraySegments = new PushButtonData("EditCableTraySegments", "Edit Cable Tray Segments", path, "ZalneRia.CablemanagerIntegration.EditCableTraySegments")
             {
-                LargeImage = (ImageSource)GetEmbeddedImage($"{resourceName}.EditCableTraySegments.png"),
+                LargeImage = GetEmbeddedImage($"{resourceName}.EditCableTraySegments.png"),
                 ToolTip = "Edit segments on cable trays"
             };
 
             PushButtonData btnDataEditConduitSegment = new PushButtonData("EditConduitSegment", "Edit Conduit Segment", path, "ZalneRia.CablemanagerIntegration.EditConduitSegment")
             {
-                LargeImage = (ImageSource)GetEmbeddedImage($"{resourceName}.EditConduitSegment.png"),
+                LargeImage = GetEmbeddedImage($"{resourceName}.EditConduitSegment.png"),
                 ToolTip = "Edit segments on conduits"
             };
 
             PushButtonData btnDataTagNodes = new PushButtonData("TagNodes", "Place\nNode Id", path, "ZalneRia.CablemanagerIntegration.TagNodes")
             {
-                Image = (ImageSource)GetEmbeddedImage($"{resourceName}.TagNodes_16x16.png"),
-                LargeImage = (ImageSource)GetEmbeddedImage($"{resourceName}.TagNodes.png"),
+                Image = GetEmbeddedImage($"{resourceName}.TagNodes_16x16.png"),
+                LargeImage = GetEmbeddedImage($"{resourceName}.TagNodes.png"),
                 ToolTip = "Place node id on cable trays, conduits and fittings"
             };
 
             PushButtonData btnDataExportCablemanager = new PushButtonData("ExportToCablemanager", "Export to\nCablemanager", path, "ZalneRia.CablemanagerIntegration.ExportToCablemanager")
             {
-                Image = (ImageSource)GetEmbeddedImage($"{resourceName}.ExportToCablemanager_16x16.png"),
-                LargeImage = (ImageSource)GetEmbeddedImage($"{resourceName}.ExportToCablemanager.png"),
+                Image = GetEmbeddedImage($"{resourceName}.ExportToCablemanager_16x16.png"),
+                LargeImage = GetEmbeddedImage($"{resourceName}.ExportToCablemanager.png"),
                 ToolTip = "Export data from Revit to Cablemanager"
             };
 
             PushButtonData btnDataImportCablemanager = new PushButtonData("ImportFromCablemanager", "Import from\nCablemanager", path, "ZalneRia.CablemanagerIntegration.ImportFromCablemanager")
             {
-                Image = (ImageSource)GetEmbeddedImage($"{resourceName}.ImportFromCablemanager_16x16.png"),
-                LargeImage = (ImageSource)GetEmbeddedImage($"{resourceName}.ImportFromCablemanager.png"),
+                Image = GetEmbeddedImage($"{resourceName}.ImportFromCablemanager_16x16.png"),
+                LargeImage = GetEmbeddedImage($"{resourceName}.ImportFromCablemanager.png"),
                 ToolTip = "Import data from Cablemanager to Revit"
             };
 
             PushButtonData btnDataSharedParameters = new PushButtonData("LoadSharedParameters", "Load Shared\nParameters", path, "ZalneRia.CablemanagerIntegration.LoadSharedParameters")
             {
-                Image = (ImageSource)GetEmbeddedImage($"{resourceName}.LoadSharedParameters_16x16.png"),
-                LargeImage = (ImageSource)GetEmbeddedImage($"{resourceName}.LoadSharedParameters.png"),
+                Image = GetEmbeddedImage($"{resourceName}.LoadSharedParameters_16x16.png"),
+                LargeImage = GetEmbeddedImage($"{resourceName}.LoadSharedParameters.png"),
                 ToolTip = "Load shared parameters used for segments on cable trays"
             };
 
@@ -97,7 +96,7 @@ namespace Cablemanager_R2024
             return Result.Succeeded;
         }
 
-        public Result OnShutdown(UIControlledApplication uIControlledApplication)
+        public Result OnShutdown(UIControlledApplication application)
         {
             return Result.Succeeded;
         }

@@ -29,8 +29,7 @@ namespace ZalneRia.CablemanagerIntegration
 
         internal static void CreateCableway(Element element)
         {
-            var cw = new Cableway(element);
-            s_cableways.Add(cw);
+            s_cableways.Add(new Cableway(element));
         }
 
         /// <summary>
@@ -73,17 +72,17 @@ namespace ZalneRia.CablemanagerIntegration
                     else
                     {
                         // Not connected to a fitting - use the average of the connector origins
-                        XYZ minpoint = new();
+                        XYZ originSum = new();
                         // Counts the connectors for the average. A transition with no connectors
                         // would divide by zero here.
-                        int index = 0;
+                        int connectorCount = 0;
                         foreach (Connector connector in connectorSet)
                         {
-                            minpoint += connector.Origin;
-                            index++;
+                            originSum += connector.Origin;
+                            connectorCount++;
                         }
                         // Example: connectors at (0,0,0) and (2,0,0) give a node at (1,0,0).
-                        origo = minpoint / index;
+                        origo = originSum / connectorCount;
                     }
                 }
 
@@ -366,7 +365,7 @@ namespace ZalneRia.CablemanagerIntegration
             }
 
             // Get or create
-            if (CablewayTypesExists(name, out CablewayType cablewayType))
+            if (CablewayTypeExists(name, out CablewayType cablewayType))
             {
                 return cablewayType;
             }
@@ -464,7 +463,7 @@ namespace ZalneRia.CablemanagerIntegration
             return false;
         }
 
-        private static bool CablewayTypesExists(string name, out CablewayType foundCablewayType)
+        private static bool CablewayTypeExists(string name, out CablewayType foundCablewayType)
         {
             foreach (var cablewayType in s_cablewayTypes)
             {

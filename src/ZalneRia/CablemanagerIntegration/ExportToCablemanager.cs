@@ -456,9 +456,7 @@ namespace ZalneRia.CablemanagerIntegration
             {
                 // View mode depends on an active view. The collector then returns only the
                 // elements visible in that view.
-                var documentActiveViewId = document.ActiveView.Id;
-
-                return new FilteredElementCollector(document, documentActiveViewId)
+                return new FilteredElementCollector(document, document.ActiveView.Id)
                     .OfCategory(builtInCategory)
                     .WhereElementIsNotElementType();
             }

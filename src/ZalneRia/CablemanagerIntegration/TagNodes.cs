@@ -46,8 +46,7 @@ namespace ZalneRia.CablemanagerIntegration
                 tg.Start("Node Id");
                 // The type is fetched or created before the loop so every note in the run shares
                 // one type id.
-                var noteType = GetOrCreateTextNoteType(doc);
-                var noteTypeId = noteType.Id;
+                var noteTypeId = GetOrCreateTextNoteType(doc).Id;
                 // Notes always go in the view that was active when the command started.
                 var viewId = doc.ActiveView.Id;
 
@@ -269,17 +268,13 @@ namespace ZalneRia.CablemanagerIntegration
         /// </summary>
         private Connector GetConnector(Element element, int index)
         {
-            if (element is CableTray)
+            if (element is CableTray tray)
             {
-                var tray = (CableTray)element;
-                var connectors = tray.ConnectorManager;
-                return connectors.Lookup(index);
+                return tray.ConnectorManager.Lookup(index);
             }
-            else if (element is Conduit)
+            else if (element is Conduit conduit)
             {
-                var conduit = (Conduit)element;
-                var connectors = conduit.ConnectorManager;
-                return connectors.Lookup(index);
+                return conduit.ConnectorManager.Lookup(index);
             }
 
             return null;
@@ -293,9 +288,9 @@ namespace ZalneRia.CablemanagerIntegration
             var vertDownDirection = new XYZ(0, 0, -1);
             var vertUpDirection = new XYZ(0, 0, 1);
 
-            if (element.Location is LocationCurve tray)
+            if (element.Location is LocationCurve locationCurve)
             {
-                var elementCurve = tray.Curve as Line;
+                var elementCurve = locationCurve.Curve as Line;
                 var direction = elementCurve.Direction;
 
                 if (direction.IsAlmostEqualTo(vertDownDirection) || direction.IsAlmostEqualTo(vertUpDirection))
@@ -353,11 +348,8 @@ namespace ZalneRia.CablemanagerIntegration
                 Connector connector1 = tray.ConnectorManager.Lookup(0);
                 Connector connector2 = tray.ConnectorManager.Lookup(1);
 
-                var origin1 = connector1.Origin;
-                var origin2 = connector2.Origin;
-
-                var dis1 = origin1.DistanceTo(globalPoint);
-                var dis2 = origin2.DistanceTo(globalPoint);
+                var dis1 = connector1.Origin.DistanceTo(globalPoint);
+                var dis2 = connector2.Origin.DistanceTo(globalPoint);
 
                 // On an equal distance the second connector is returned.
                 if (dis1 < dis2)
@@ -372,11 +364,8 @@ namespace ZalneRia.CablemanagerIntegration
                 Connector connector1 = conduit.ConnectorManager.Lookup(0);
                 Connector connector2 = conduit.ConnectorManager.Lookup(1);
 
-                var origin1 = connector1.Origin;
-                var origin2 = connector2.Origin;
-
-                var dis1 = origin1.DistanceTo(globalPoint);
-                var dis2 = origin2.DistanceTo(globalPoint);
+                var dis1 = connector1.Origin.DistanceTo(globalPoint);
+                var dis2 = connector2.Origin.DistanceTo(globalPoint);
 
                 if (dis1 < dis2)
                 {
